@@ -330,6 +330,7 @@ namespace Common.Utilities
                                     {
                                         BaseModel bChild = child;
                                         bChild.IsNew = true;
+                                        ChildsModified = true;
                                     }
                                 }
 
@@ -339,12 +340,14 @@ namespace Common.Utilities
                                 // Stored children whose Id is absent among the edited children
                                 // count as deleted. For example, stored Ids {1,2,3} against edited
                                 // {1,3,4} deletes 2.
-                                var FindDelObj1 = lstObj2.Where(findDelOld => !lstObj1.Select(findDelNew => findDelNew.Id).Contains(findDelOld.Id));
+                                var FindDelObj1 = lstObj2.Where(findDelOld => lstObj1 == null || !lstObj1.Select(findDelNew => findDelNew.Id).Contains(findDelOld.Id));
                                 if (FindDelObj1.Count() > 0 && lstObj1 == null)
                                 {
-                                    ConstructorInfo cOut = lstClone.GetType().GetConstructor(new Type[] { });
+                                    ConstructorInfo cOut = propVal2.GetType().GetConstructor(new Type[] { });
                                     if (cOut != null)
-                                        prop1.SetValue(lstClone, cOut.Invoke(null), null);
+                                        prop1.SetValue(clone, cOut.Invoke(null), null);
+                                    propValC = prop1.GetValue(clone, null);
+                                    lstClone = GetList(propValC);
                                 }
                                 foreach (BaseModel FindDel1 in FindDelObj1)
                                 {
@@ -379,11 +382,11 @@ namespace Common.Utilities
                                             // the clone, so its subtree's flags and pruning land
                                             // on the clone child in place. A child whose
                                             // differences lie only deeper (FiglioDiverso) is kept
-                                            // but not flagged.
+                                            // and counted, and flagged only with PropagaModifica.
                                             EsitoComparazione es2 = CompareObjects(CloneobjX, obj22, CloneobjX, PropagaModifica);
-                                            if (es2 == EsitoComparazione.Diverso)
+                                            if (es2 == EsitoComparazione.Diverso || es2 == EsitoComparazione.FiglioDiverso)
                                             {
-                                                CloneobjX.IsModified = true;
+                                                CloneobjX.IsModified = es2 == EsitoComparazione.Diverso || PropagaModifica;
                                                 ChildsModified = true;
                                             }
                                             else if (es2 == EsitoComparazione.Uguale)
@@ -448,9 +451,9 @@ namespace Common.Utilities
                             }
                             else if (compOggetto == EsitoComparazione.Uguale)
                                 prop1.SetValue(clone, null, null);
-                            else if (compOggetto == EsitoComparazione.FiglioDiverso && PropagaModifica == true)
+                            else if (compOggetto == EsitoComparazione.FiglioDiverso)
                             {
-                                ((BaseModel)prop1.GetValue(clone, null)).IsModified = true;
+                                ((BaseModel)prop1.GetValue(clone, null)).IsModified = PropagaModifica;
                                 ChildsModified = true;
                             }
                         }

@@ -95,6 +95,44 @@ namespace Common.Utilities.Tests
         }
 
         [Fact]
+        public void GetChanges_CountsNewChildrenAndChangesBelowTheFirstLevel()
+        {
+            Order stored = new Order { Id = 1, Customer = "Rossi", Lines = new List<Line>() };
+            Order edited = new Order { Id = 1, Customer = "Rossi", Lines = new List<Line> { new Line { Id = 5 } } };
+            Order added = (Order)DataUtils.CompareUtils.GetChanges(edited, stored, true);
+            Assert.True(added.IsModified);
+            Assert.True(added.Lines.Single().IsNew);
+
+            stored.Lines.Add(new Line { Id = 5, Parts = new List<Part> { new Part { Id = 1, Code = "x" } } });
+            edited = (Order)DataUtils.CompareUtils.CloneBaseObject(stored, true);
+            edited.Lines[0].Parts[0].Code = "y";
+            Order order = (Order)DataUtils.CompareUtils.GetChanges(edited, stored, true);
+            Assert.True(order.IsModified);
+            Assert.True(order.Lines.Single().IsModified);
+            Assert.True(order.Lines.Single().Parts.Single().IsModified);
+
+            Book storedBook = new Book { Id = 1, Orders = new List<Order> { stored } };
+            Book editedBook = new Book { Id = 1, Orders = new List<Order> { edited } };
+            Book book = (Book)DataUtils.CompareUtils.GetChanges(editedBook, storedBook, false);
+            Line line = book.Orders.Single().Lines.Single();
+            Assert.False(book.IsModified || book.Orders[0].IsModified || line.IsModified);
+            Assert.True(line.Parts.Single().IsModified);
+        }
+
+        [Fact]
+        public void GetChanges_NullEditedListDeletesTheStoredChildren()
+        {
+            Order stored = new Order { Id = 1, Lines = new List<Line> { new Line { Id = 1 }, new Line { Id = 2 } } };
+            Order edited = new Order { Id = 1 };
+
+            Order changes = (Order)DataUtils.CompareUtils.GetChanges(edited, stored, true);
+
+            Assert.True(changes.IsModified);
+            Assert.Equal(new[] { 1, 2 }, changes.Lines.Select(l => l.Id));
+            Assert.All(changes.Lines, l => Assert.True(l.IsDeleted && !l.IsNew && !l.IsModified));
+        }
+
+        [Fact]
         public void GetList_ReturnsTheElementsAsBaseModels()
         {
             List<Line> lines = StoredOrder().Lines;
