@@ -29,7 +29,7 @@ namespace Common.Utilities
             /// Verifica il tipo di property passato
             /// </summary>
             /// <param name="t">Tipo della variabile da verificare</param>
-            /// <returns>True se il tipo è semplice (nullable o no, stringa, data, valuta o guid)</returns>
+            /// <returns>True se il tipo è semplice (nullable o no, stringa, data, valuta, guid o enum)</returns>
             internal static bool IsSimpleType(Type t)
             {
                 //Nullable
@@ -39,9 +39,9 @@ namespace Common.Utilities
                     t = Nullable.GetUnderlyingType(t);
                 }
 
-                // Enums and TimeSpan are not matched here, and the callers do not treat them as
-                // lists either.
-                return ((t.IsPrimitive) || (t == typeof(DateTime)) || (t == typeof(decimal)) || (t == typeof(string)) || (t == typeof(Guid)));
+                // Enums are matched here. TimeSpan and other structs are not, and the callers do
+                // not treat them as lists either.
+                return ((t.IsPrimitive) || (t.IsEnum) || (t == typeof(DateTime)) || (t == typeof(decimal)) || (t == typeof(string)) || (t == typeof(Guid)));
             }
 
             /// <summary>
@@ -132,8 +132,8 @@ namespace Common.Utilities
                     foreach (PropertyInfo oSourceProp in cProps)
                     {
                         oVal = oSourceProp.GetValue(sourceToClone, null);
-                        //Se è una property semplice:
-                        if (IsSimpleType(oSourceProp.GetGetMethod().ReturnType))
+                        //Se è una property semplice o una struct:
+                        if (IsSimpleType(oSourceProp.GetGetMethod().ReturnType) || oSourceProp.GetGetMethod().ReturnType.IsValueType)
                             oSourceProp.SetValue(newOut, oVal, null);
                             //è una lista?
                         else if (IsIList(oSourceProp.GetGetMethod().ReturnType))
@@ -212,10 +212,10 @@ namespace Common.Utilities
                     // are removed, and stored children missing from the edit are added with
                     // IsDeleted.
                     EsitoComparazione compare = CompareObjects(MainObj, CompareObj, CloneObj, PropagaModifica);
-                    // The root is flagged modified when one of its own simple properties differs,
-                    // or when a descendant differs and PropagaModifica is true. For example, with
-                    // PropagaModifica false and only a child changed, just the child carries
-                    // IsModified.
+                    // The root is flagged modified when one of its own simple properties differs
+                    // or a nested object is removed, or when a descendant differs and
+                    // PropagaModifica is true. For example, with PropagaModifica false and only a
+                    // child changed, just the child carries IsModified.
                     if ((compare == EsitoComparazione.FiglioDiverso && PropagaModifica == true) || compare == EsitoComparazione.Diverso)
                         CloneObj.IsModified = true;
                 }
@@ -227,7 +227,8 @@ namespace Common.Utilities
             }
 
             /// <summary>
-            /// Uguale means no difference. Diverso means an own simple property differs.
+            /// Uguale means no difference. Diverso means an own simple property differs or a
+            /// nested object is removed.
             /// FiglioDiverso means only descendants differ. Nuovo means there is no stored
             /// counterpart.
             /// </summary>
@@ -457,6 +458,9 @@ namespace Common.Utilities
                                 ChildsModified = true;
                             }
                         }
+                        //Un oggetto tolto dall'edit cambia il padre stesso
+                        else if (propVal1 == null && propVal2 != null)
+                            es = EsitoComparazione.Diverso;
                     }
                     // Text is collected only with a debugger attached, so DebugString is otherwise
                     // left as it is.

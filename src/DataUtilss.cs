@@ -62,10 +62,9 @@ namespace Common.Utilities
 
                     object oVal = oSourceProp.GetValue(sourceToClone, null);
 
-                    // Primitives, their nullable forms, string, DateTime, decimal and Guid are
-                    // assigned as they are. Other value types, such as enums or structs, fall
-                    // through both branches below and keep their default on the new object.
-                    if (CompareUtils.IsSimpleType(oSourceProp.PropertyType))
+                    // Primitives, their nullable forms, string, DateTime, decimal, Guid, enums
+                    // and other value types such as structs are assigned as they are.
+                    if (CompareUtils.IsSimpleType(oSourceProp.PropertyType) || oSourceProp.PropertyType.IsValueType)
                     {
                         oDestProp.SetValue(newOut, oVal, null);
                     }
@@ -118,14 +117,15 @@ namespace Common.Utilities
                                     // Each element is cloned by calling this same generic method
                                     // through reflection, with the destination and source element
                                     // types. Nested elements therefore follow the same rules
-                                    // recursively.
+                                    // recursively. Simple and value-type elements are copied as
+                                    // they are.
                                     if (CompareUtils.IsArray(oSourceProp.PropertyType))
                                         mi = typeof(DataUtils).GetMethod("CloneObject", BindingFlags.Public | BindingFlags.Static).MakeGenericMethod(new Type[] { tEl, oSourceProp.PropertyType.GetElementType() });
                                     else
                                         mi = typeof(DataUtils).GetMethod("CloneObject", BindingFlags.Public | BindingFlags.Static).MakeGenericMethod(new Type[] { tEl, oSourceProp.PropertyType.GetGenericArguments()[0] });
                                     if (mi == null)
                                         throw new Exception("Errore di ricorsione durante la clonazione dell'oggetto!");
-                                    object oEl = mi.Invoke(null, new object[] { cEl.Current });
+                                    object oEl = CompareUtils.IsSimpleType(tEl) || tEl.IsValueType ? cEl.Current : mi.Invoke(null, new object[] { cEl.Current });
                                     if (CompareUtils.IsArray(oDestProp.PropertyType))
                                     {
                                         iIx++;

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
@@ -29,6 +30,8 @@ namespace Common.Utilities.Tests
             source.IsNew = true;
             source.Address.IsModified = true;
             source.Lines[0].IsDeleted = true;
+            source.Lines[0].Kind = Kind.Service;
+            source.Lines[0].Time = TimeSpan.FromHours(1);
 
             Order clone = (Order)DataUtils.CompareUtils.CloneBaseObject(source, true);
 
@@ -37,6 +40,8 @@ namespace Common.Utilities.Tests
             Assert.NotSame(source.Address, clone.Address);
             Assert.Equal(new[] { 1, 2, 3 }, clone.Lines.Select(l => l.Id));
             Assert.Equal("Roma", clone.Address.City);
+            Assert.Equal(Kind.Service, clone.Lines[0].Kind);
+            Assert.Equal(TimeSpan.FromHours(1), clone.Lines[0].Time);
             Assert.False(clone.IsNew);
             Assert.False(clone.Address.IsModified);
             Assert.False(clone.Lines[0].IsDeleted);
@@ -83,9 +88,15 @@ namespace Common.Utilities.Tests
             Assert.Null(same.Address);
 
             edited.Lines[1].Item = "b2";
+            edited.Lines[2].Kind = Kind.Service;
             Order childOnly = (Order)DataUtils.CompareUtils.GetChanges(edited, stored, false);
             Assert.False(childOnly.IsModified);
-            Assert.True(childOnly.Lines.Single().IsModified);
+            Assert.Equal(new[] { 2, 3 }, childOnly.Lines.Select(l => l.Id));
+            Assert.All(childOnly.Lines, l => Assert.True(l.IsModified));
+
+            Order noAddress = StoredOrder();
+            noAddress.Address = null;
+            Assert.True(DataUtils.CompareUtils.GetChanges(noAddress, StoredOrder(), false).IsModified);
 
             edited.Customer = "Bianchi";
             stored.Address = null;

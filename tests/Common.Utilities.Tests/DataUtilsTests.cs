@@ -39,6 +39,13 @@ namespace Common.Utilities.Tests
             Assert.NotSame(order.Address, view.Address);
             Assert.Equal("Roma", view.Address.City);
             Assert.Equal(new[] { "a", "b" }, back.Lines.Select(l => l.Item));
+
+            Label label = new Label { Words = new List<string> { "x" }, Sizes = new[] { 4, 5 }, Kind = Kind.Service, Time = TimeSpan.FromHours(1) };
+            Label copy = DataUtils.CloneObject<Label, Label>(label);
+            Assert.Equal(new[] { "x" }, copy.Words);
+            Assert.Equal(new[] { 4, 5 }, copy.Sizes);
+            Assert.Equal(Kind.Service, copy.Kind);
+            Assert.Equal(TimeSpan.FromHours(1), copy.Time);
         }
 
         [Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace Common.Utilities.Tests
@@ -15,6 +16,14 @@ namespace Common.Utilities.Tests
         public string Item { get; set; }
         public decimal Price { get; set; }
         public List<Part> Parts { get; set; }
+        public Kind Kind { get; set; }
+        public TimeSpan Time { get; set; }
+    }
+
+    public enum Kind
+    {
+        Goods,
+        Service,
     }
 
     public class Part : BaseModel
@@ -46,6 +55,14 @@ namespace Common.Utilities.Tests
         public string ITEM { get; set; }
         public decimal price { get; set; }
         public List<Part> Parts { get; set; }
+    }
+
+    public class Label
+    {
+        public List<string> Words { get; set; }
+        public int[] Sizes { get; set; }
+        public Kind Kind { get; set; }
+        public TimeSpan Time { get; set; }
     }
 
     public class Item
