@@ -23,7 +23,7 @@ namespace Common.Utilities
             /// <returns>True se il tipo è un array</returns>
             internal static bool IsArray(Type t)
             {
-                return ((t.IsArray));
+                return t.IsArray;
             }
             /// <summary>
             /// Verifica il tipo di property passato
@@ -306,8 +306,8 @@ namespace Common.Utilities
                                 // Non-null values of one property share a type and are compared
                                 // with CompareTo, not as text. For example, 1.0m and 1.00m compare
                                 // equal even though their strings differ.
-                                var prop2 = propVal1 as IComparable;
-                                if (prop2.CompareTo(propVal2) != 0)
+                                var comparable = propVal1 as IComparable;
+                                if (comparable.CompareTo(propVal2) != 0)
                                 {
                                     if (System.Diagnostics.Debugger.IsAttached && debug != null)
                                         dString = dString + prop1.Name + ": \"" + val1 + "\" <> \"" + val2 + "\"\n";
@@ -329,8 +329,7 @@ namespace Common.Utilities
                                 {
                                     foreach (var child in lstClone)
                                     {
-                                        BaseModel bChild = child;
-                                        bChild.IsNew = true;
+                                        child.IsNew = true;
                                         ChildsModified = true;
                                     }
                                 }
@@ -341,8 +340,8 @@ namespace Common.Utilities
                                 // Stored children whose Id is absent among the edited children
                                 // count as deleted. For example, stored Ids {1,2,3} against edited
                                 // {1,3,4} deletes 2.
-                                var FindDelObj1 = lstObj2.Where(findDelOld => lstObj1 == null || !lstObj1.Select(findDelNew => findDelNew.Id).Contains(findDelOld.Id));
-                                if (FindDelObj1.Count() > 0 && lstObj1 == null)
+                                var DeletedChildren = lstObj2.Where(findDelOld => lstObj1 == null || !lstObj1.Select(findDelNew => findDelNew.Id).Contains(findDelOld.Id));
+                                if (DeletedChildren.Count() > 0 && lstObj1 == null)
                                 {
                                     ConstructorInfo cOut = propVal2.GetType().GetConstructor(new Type[] { });
                                     if (cOut != null)
@@ -350,18 +349,17 @@ namespace Common.Utilities
                                     propValC = prop1.GetValue(clone, null);
                                     lstClone = GetList(propValC);
                                 }
-                                foreach (BaseModel FindDel1 in FindDelObj1)
+                                foreach (BaseModel deletedChild in DeletedChildren)
                                 {
-                                    BaseModel bObj1 = FindDel1;
                                     BaseModel newObj = null;
                                     // A deleted entry is rebuilt as a fresh instance with only
                                     // simple properties copied from the stored child. Its state is
                                     // cleared before IsDeleted is set, so it carries only that
                                     // flag.
-                                    ConstructorInfo cOut = bObj1.GetType().GetConstructor(new Type[] { });
+                                    ConstructorInfo cOut = deletedChild.GetType().GetConstructor(new Type[] { });
                                     if (cOut != null)
                                         newObj = (BaseModel)cOut.Invoke(null);
-                                    PropertiesSet(bObj1, newObj);
+                                    PropertiesSet(deletedChild, newObj);
                                     newObj.ClearState();
                                     newObj.IsDeleted = true;
                                     lstClone.Add(newObj);
@@ -369,14 +367,13 @@ namespace Common.Utilities
                                 }
                                 //Le ciclo solo che ora se sono uguali le vado a eliminare alla fine
                                 ArrayList Delete = new ArrayList();
-                                foreach (var obj11 in lstClone)
+                                foreach (var cloneChild in lstClone)
                                 {
-                                    if ((obj11).IsDeleted)
+                                    if (cloneChild.IsDeleted)
                                         continue;
-                                    BaseModel CloneobjX = obj11;
                                     bool found = false;
-                                    foreach (BaseModel obj22 in lstObj2)
-                                        if (CloneobjX.Id == obj22.Id)
+                                    foreach (BaseModel storedChild in lstObj2)
+                                        if (cloneChild.Id == storedChild.Id)
                                         {
                                             found = true;
                                             // The child is passed as both the edited object and
@@ -384,14 +381,14 @@ namespace Common.Utilities
                                             // on the clone child in place. A child whose
                                             // differences lie only deeper (FiglioDiverso) is kept
                                             // and counted, and flagged only with PropagaModifica.
-                                            EsitoComparazione es2 = CompareObjects(CloneobjX, obj22, CloneobjX, PropagaModifica);
+                                            EsitoComparazione es2 = CompareObjects(cloneChild, storedChild, cloneChild, PropagaModifica);
                                             if (es2 == EsitoComparazione.Diverso || es2 == EsitoComparazione.FiglioDiverso)
                                             {
-                                                CloneobjX.IsModified = es2 == EsitoComparazione.Diverso || PropagaModifica;
+                                                cloneChild.IsModified = es2 == EsitoComparazione.Diverso || PropagaModifica;
                                                 ChildsModified = true;
                                             }
                                             else if (es2 == EsitoComparazione.Uguale)
-                                                Delete.Add(CloneobjX);
+                                                Delete.Add(cloneChild);
                                             break;
                                         }
                                     //else non c'e': è Nuova
@@ -400,7 +397,7 @@ namespace Common.Utilities
                                     {
                                         // An Id with no stored match is new. In the example above,
                                         // Id 4 is new.
-                                        CloneobjX.IsNew = true;
+                                        cloneChild.IsNew = true;
                                         ChildsModified = true;
                                     }
 
@@ -412,8 +409,7 @@ namespace Common.Utilities
                                 {
                                     foreach (var deleteObj in Delete)
                                     {
-                                        BaseModel clkKill = (BaseModel)deleteObj;
-                                        lstClone.Remove(clkKill);
+                                        lstClone.Remove((BaseModel)deleteObj);
                                     }
                                 }
                                 //copia i valori da cloneList a clone
@@ -425,10 +421,9 @@ namespace Common.Utilities
                                     // lstClone is a separate list, so the result is written back
                                     // by clearing the clone's own list and refilling it. An empty
                                     // result sets the property to null instead.
-                                    foreach (var elems in lstClone)
+                                    foreach (var elem in lstClone)
                                     {
-                                        BaseModel bObj = elems;
-                                        ((IList)propValC).Add(bObj);
+                                        ((IList)propValC).Add(elem);
                                     }
                                 }
                             }
