@@ -217,7 +217,7 @@ namespace Common.Utilities
                 {
 
                     try { destprop.SetValue(dest, p.GetValue(source, null), null); }
-                    catch (Exception ex) { }
+                    catch { }
 
                 }
 
@@ -234,7 +234,6 @@ namespace Common.Utilities
         /// </summary>
         public static bool IsModifiedObject(object source, object destination)
         {
-            bool ris = false;
             try
             {
                 for (int i = 0; i < source.GetType().GetProperties().Length; i++)
@@ -260,7 +259,7 @@ namespace Common.Utilities
                 throw ex;
             }
 
-            return ris;
+            return false;
         }
 
         //copy the content of one list to another
@@ -270,9 +269,9 @@ namespace Common.Utilities
             // simple properties. Target is appended to, never cleared.
             foreach (var item in Source)
             {
-                var T = Activator.CreateInstance(typeof(TTarget));
-                PropertiesSet(item, T);
-                Target.Add((TTarget)T);
+                var newItem = Activator.CreateInstance(typeof(TTarget));
+                PropertiesSet(item, newItem);
+                Target.Add((TTarget)newItem);
             }
         }
 
@@ -282,9 +281,9 @@ namespace Common.Utilities
             // including lists and objects, by reference.
             foreach (var item in Source)
             {
-                var T = (TTarget)Activator.CreateInstance(typeof(TTarget));
-                CopyPropertiesTo(item, T);
-                Target.Add(T);
+                var newItem = (TTarget)Activator.CreateInstance(typeof(TTarget));
+                CopyPropertiesTo(item, newItem);
+                Target.Add(newItem);
             }
         }
 
@@ -400,25 +399,25 @@ namespace Common.Utilities
             DataTable table = new DataTable();
 
             // Add Columns
-            DataColumn row = null;
+            DataColumn column = null;
             foreach (PropertyInfo pi in properties)
             {
-                row = new DataColumn();
-                row.ColumnName = pi.Name;
+                column = new DataColumn();
+                column.ColumnName = pi.Name;
 
                 if (!allStringCols)
                 {
                     // A Nullable<X> property becomes an X column, because DataColumn does not
                     // accept Nullable types. Null values then go in as DBNull in FillData.
                     if (pi.PropertyType.IsGenericType && pi.PropertyType.GetGenericTypeDefinition() == typeof(Nullable<>))
-                        row.DataType = pi.PropertyType.GetGenericArguments()[0];
+                        column.DataType = pi.PropertyType.GetGenericArguments()[0];
                     else
-                        row.DataType = pi.PropertyType;
+                        column.DataType = pi.PropertyType;
                 }
                 else
-                    row.DataType = typeof(string);
+                    column.DataType = typeof(string);
 
-                table.Columns.Add(row);
+                table.Columns.Add(column);
             }
 
             return table;
